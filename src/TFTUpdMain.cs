@@ -379,7 +379,7 @@ namespace TFT_UPDATE
             sp = (System.IO.Ports.SerialPort)sender;
 
             //受信データ読み取り
-            if (e.EventType == SerialData.Chars)
+            if (e == null || e.EventType == SerialData.Chars)
             {
                 int? rcv_bytes, old_rcv_bytes;
 
@@ -717,6 +717,11 @@ namespace TFT_UPDATE
             // acknowledged, 6 complete and 7 error reply.
             while (m_Cancel == 0)
             {
+                //MonoはDataReceivedを発生させないため、受信データをここで受信処理に渡す
+                if (Type.GetType("Mono.Runtime") != null && m_Com.BytesToRead > 0)
+                {
+                    DataReceived(m_Com, null);
+                }
                 if (m_Rcv_buffer != null)
                 {
                     // Received data is parsed before anything new is sent, but only when no reply
