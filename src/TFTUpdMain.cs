@@ -33,6 +33,7 @@ namespace TFT_UPDATE
         private int rcv_index;                  //受信データ現在位置
         private int rcv_status;                 //受診ステータス
         private static byte[] m_Rcv_buffer;     //受信バッファ
+        private static object m_Rcv_lock = new object();    //受信バッファ排他
         private int rsp_wait;                   //応答ウエイト待ち
         private int rem_size;                   //書き込み残りサイズ
         private int rcv_proc;                   //受信処理中
@@ -207,7 +208,6 @@ namespace TFT_UPDATE
                 return;
             }
             LblFilePath.Text = Dlg.FileName;
-            BtnUpdate.Enabled = true;
             if (System.IO.File.Exists(Dlg.FileName))
             {
                 try
@@ -215,6 +215,7 @@ namespace TFT_UPDATE
                     m_file_buffer = System.IO.File.ReadAllBytes(Dlg.FileName);
                     int size = m_file_buffer.Length;
                     LblFileSize.Text = size.ToString() + " byte";
+                    BtnUpdate.Enabled = true;
                 }
                 catch (Exception e1)
                 {
@@ -249,7 +250,7 @@ namespace TFT_UPDATE
                 }
                 catch (Exception e1)
                 {
-                    MessageBox.Show("Can not open "+ m_PortNames[m_SelCom] + ".","TFW");
+                    MessageBox.Show("Can not open "+ CmbBoxCOMSel.Text + ".","TFW");
                     return;
                 }
                 BtnUpdate.Enabled = false;
@@ -268,6 +269,7 @@ namespace TFT_UPDATE
                 OldTime = n;
 
                 timer1.Start();
+                m_Cancel = 0;
                 m_UpdThread = new Thread(new ThreadStart(UpdateProc));
                 m_UpdThread.Start();
             }
@@ -282,8 +284,12 @@ namespace TFT_UPDATE
             BtnCancel.Enabled = false;
             m_Cancel = 1;
             // Join waits until the update loop sees m_Cancel and closes the port, so the controls
-            // come back only after the thread has ended.
-            m_UpdThread.Join();
+            // come back only after the thread has ended. Messages are processed meanwhile, so an
+            // Invoke from the update loop can finish.
+            while (!m_UpdThread.Join(100))
+            {
+                Application.DoEvents();
+            }
             BtnUpdate.Enabled = true;
             CmbBoxCOMSel.Enabled = true;
             BtnFileSelect.Enabled = true;
@@ -379,22 +385,25 @@ namespace TFT_UPDATE
             sp = (System.IO.Ports.SerialPort)sender;
 
             //受信データ読み取り
-            if (e == null || e.EventType == SerialData.Chars)
+            lock (m_Rcv_lock)
             {
-                int? rcv_bytes, old_rcv_bytes;
+                if (e == null || e.EventType == SerialData.Chars)
+                {
+                    int? rcv_bytes, old_rcv_bytes;
 
-                //データを受信した
-                rcv_bytes = sp.BytesToRead;
-                old_rcv_bytes = m_Rcv_buffer.Length;
+                    //データを受信した
+                    rcv_bytes = sp.BytesToRead;
+                    old_rcv_bytes = m_Rcv_buffer.Length;
 
-                //既存のデータ長
-                rcv_bytes = old_rcv_bytes + (rcv_bytes - 0);
-                //データ長を拡張する
-                Array.Resize(ref m_Rcv_buffer, (int)rcv_bytes);
-                // Appends everything waiting on the port to the end of m_Rcv_buffer, then tries to
-                // parse.
-                sp.Read (m_Rcv_buffer, (int)old_rcv_bytes , (int)(rcv_bytes - old_rcv_bytes));
-                RcvProc();
+                    //既存のデータ長
+                    rcv_bytes = old_rcv_bytes + (rcv_bytes - 0);
+                    //データ長を拡張する
+                    Array.Resize(ref m_Rcv_buffer, (int)rcv_bytes);
+                    // Appends everything waiting on the port to the end of m_Rcv_buffer, then tries to
+                    // parse.
+                    sp.Read (m_Rcv_buffer, (int)old_rcv_bytes , (int)(rcv_bytes - old_rcv_bytes));
+                    RcvProc();
+                }
             }
         }
         /// <summary>
@@ -538,6 +547,7 @@ namespace TFT_UPDATE
                                 }
 
                                 //処理したデータを削除する
+                                cmd_len += m_stx_index;     //STX前の不要データも削除する
                                 if (m_Rcv_buffer.Length > cmd_len)
                                 {
                                     newbufsize = m_Rcv_buffer.Length - cmd_len;
@@ -589,6 +599,7 @@ namespace TFT_UPDATE
                 }
                 //fetch dataを取り出す
                 Array.Copy(m_Rcv_buffer, m_stx_index, m_Rcv_buffer, 0, m_Rcv_buffer.Length - m_stx_index);
+                Array.Resize(ref m_Rcv_buffer, m_Rcv_buffer.Length - m_stx_index);
                 rcv_proc = 0;
             }
         }
@@ -615,11 +626,12 @@ namespace TFT_UPDATE
                 //---------------------------------------------
                 case (0x14 - 0x14):   //オフセット通知 0x14
                     // The offset notice sets the send position to the big-endian offset in bytes 3
-                    // to 6, so the next data frame starts there.
+                    // to 6, so the next data frame starts there and the rest of the file remains.
                     data_index = (int)(cmdbuf[3] << 24);
                     data_index |= (int)(cmdbuf[4] << 16);
                     data_index |= (int)(cmdbuf[5] << 8);
                     data_index |= (int)(cmdbuf[6]);
+                    rem_size = m_file_buffer.Length - data_index;
                     break;
                 case (0x15 - 0x14):   //更新完了通知 0x15
                    m_Status = (uint)(0x06);
@@ -711,7 +723,6 @@ namespace TFT_UPDATE
                 MessageBox.Show("COM port Open failed. [" + excpt.Message + "].", "TFT CTRL UPDATE");
                 return;
             }
-            m_Cancel = 0;
             m_Status = 0;
             // Status values are 0 start, 1 mode command, 2 sending data, 4 write request, 5 write
             // acknowledged, 6 complete and 7 error reply.
@@ -722,15 +733,23 @@ namespace TFT_UPDATE
                 {
                     DataReceived(m_Com, null);
                 }
-                if (m_Rcv_buffer != null)
+                lock (m_Rcv_lock)
                 {
-                    // Received data is parsed before anything new is sent, but only when no reply
-                    // is awaited; during a wait the receive handler does the parsing.
-                    if (m_Rcv_buffer.Length > 0 && rsp_wait == 0)
+                    if (m_Rcv_buffer != null)
                     {
-                        RcvProc();
-                        Thread.Sleep(0);
-                        continue;
+                        // Received data is parsed before anything new is sent, but only when no reply
+                        // is awaited; during a wait the receive handler does the parsing. Bytes that
+                        // the parse leaves as they are do not hold up sending.
+                        if (m_Rcv_buffer.Length > 0 && rsp_wait == 0)
+                        {
+                            int old_rcv_size = m_Rcv_buffer.Length;
+                            RcvProc();
+                            Thread.Sleep(0);
+                            if (m_Rcv_buffer.Length != old_rcv_size)
+                            {
+                                continue;
+                            }
+                        }
                     }
                 }
 

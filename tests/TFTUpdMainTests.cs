@@ -227,12 +227,20 @@ namespace TFT_UPDATE.Tests
         {
             using (var board = new Board("/dev/ttyUSB90"))
             {
-                var form = ShowForm(board.Port);
+                var form = ShowForm(null);
                 var image = new byte[5000];
                 new Random(1).NextBytes(image);
                 Set(form, "m_file_buffer", image);
-                using (Answer(dialog => dialog.Close()))
+                string shown = null;
+                using (Answer(dialog => { shown = dialog.Text; dialog.Close(); },
+                    dialog => dialog.Close()))
                 {
+                    // ポートが選ばれていなければ開けないと知らせ、何も始めない
+                    Click(form, "BtnUpdate_Click");
+                    Assert.Equal("TFW", shown);
+                    Assert.Null(Get(form, "m_UpdThread"));
+
+                    ((ComboBox)Get(form, "CmbBoxCOMSel")).SelectedItem = board.Port;
                     Click(form, "BtnUpdate_Click");
                     Pump(() => ((Thread)Get(form, "m_UpdThread")).Join(0));
                 }
@@ -252,10 +260,33 @@ namespace TFT_UPDATE.Tests
                 Set(form, "m_file_buffer", new byte[1000]);
                 Click(form, "BtnUpdate_Click");
                 Pump(() => Text(form, "LblStatus") == "wait for update respose...");
+
+                // 応答の後に残った1バイトは次のデータ送信を止めない
+                lock (Get(form, "m_Rcv_lock"))
+                {
+                    Receive(form, Frame(0x81).Concat(new byte[] { 0x00 }).ToArray());
+                }
+                Pump(() => (int)Get(form, "data_index") > 0);
+                Assert.Equal(246, Get(form, "data_index"));
+
                 Click(form, "BtnCancel_Click");
                 Assert.Null(Get(form, "m_UpdThread"));
                 Assert.True(Enabled(form, "BtnUpdate") && Enabled(form, "CmbBoxCOMSel") && Enabled(form, "BtnFileSelect") && Enabled(form, "BtnEnd"));
                 Assert.False(Enabled(form, "BtnCancel"));
+                form.Close();
+
+                // 更新スレッドが進捗をInvokeしている最中のCancelも止まらずに終わる
+                form = ShowForm(board.Port);
+                Set(form, "m_file_buffer", new byte[1000]);
+                Click(form, "BtnUpdate_Click");
+                Thread.Sleep(1000);     // 更新スレッドはモード送信後のInvokeでこのスレッドを待っている
+                var worker = (Thread)Get(form, "m_UpdThread");
+                // 待ち合ったまま止まれば、10秒後に更新スレッドを中断して失敗させる
+                using (new System.Threading.Timer(_ => worker.Abort(), null, 10000, Timeout.Infinite))
+                {
+                    Click(form, "BtnCancel_Click");
+                }
+                Assert.Equal("wait for update respose...", Text(form, "LblStatus"));
                 form.Close();
             }
         }
@@ -285,9 +316,21 @@ namespace TFT_UPDATE.Tests
             Receive(form, bad);
             Assert.Equal(1u, Get(form, "m_Status"));
 
-            // オフセット通知は送信位置を設定する
+            // オフセット通知は送信位置と残りサイズを設定する
+            Set(form, "m_file_buffer", new byte[0x20000]);
             Receive(form, Frame(0x14, 0x00, 0x01, 0x23, 0x45));
             Assert.Equal(0x12345, Get(form, "data_index"));
+            Assert.Equal(0x20000 - 0x12345, Get(form, "rem_size"));
+
+            // STXの前の不要データはフレームと一緒に削除される
+            Receive(form, new byte[] { 0xAA, 0xBB }.Concat(Frame(0x81)).ToArray());
+            Assert.Empty((byte[])Get(form, "m_Rcv_buffer"));
+
+            // 途中までのフレームは前の不要データだけが除かれ、続きを受けて処理される
+            byte[] write = Frame(0x83);
+            Receive(form, new byte[] { 0xAA }.Concat(write.Take(4)).ToArray());
+            Receive(form, ((byte[])Get(form, "m_Rcv_buffer")).Concat(write.Skip(4)).ToArray());
+            Assert.Equal(5u, Get(form, "m_Status"));
 
             // 2つのフレームは1回に1つずつ処理される
             Receive(form, Frame(0x81).Concat(Frame(0x83)).ToArray());
