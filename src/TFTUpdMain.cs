@@ -87,7 +87,6 @@ namespace TFT_UPDATE
             try
             {
                 return_com = null;
-                bool ret = File.Exists("TFW.ini");
                 // A missing or unreadable file throws and is caught below, giving null. The path
                 // is relative to the current directory.
                 lines = File.ReadAllLines("TFW.ini");            //ファイル読み込み
@@ -230,8 +229,6 @@ namespace TFT_UPDATE
         /// <param name="e">型名 e</param>
         private void BtnUpdate_Click(object sender, EventArgs e)
         {
-            DateTime n;
-
             // An earlier run is joined and cleared so a new thread can start.
             if (m_UpdThread != null) {
                 m_UpdThread.Join();
@@ -264,9 +261,8 @@ namespace TFT_UPDATE
                 ProgUpdate.Value = 0;
 
                 //開始時刻の保存
-                n = DateTime.Now;
                 // OldTime is the start point for elapsed time and rate in timer1_Tick.
-                OldTime = n;
+                OldTime = DateTime.Now;
 
                 timer1.Start();
                 m_Cancel = 0;
@@ -307,7 +303,6 @@ namespace TFT_UPDATE
             int value = ProgUpdate.Value;
             NowTime = DateTime.Now;
             diffTime = NowTime - OldTime;
-            int totalSec2;
             // Seconds and Minutes are components of the span, so hours are dropped: 1 h 2 min 5 s
             // reads 2m5s.
             int secs = diffTime.Seconds;
@@ -316,9 +311,8 @@ namespace TFT_UPDATE
             // The rate is in bits per second from the last reported byte count: 46,000 bytes after
             // 4 s gives 92,000 bps. The timer's 1000 ms interval keeps TotalSeconds above zero on
             // the first tick.
-            value = (int)((double)(value*8) / diffTime.TotalSeconds);
-            totalSec2 = (int)(value);
-            LblInfoTime.Text += totalSec2.ToString() + "bps";
+            value = (int)(value * 8 / diffTime.TotalSeconds);
+            LblInfoTime.Text += value.ToString() + "bps";
         }
 
         /// <summary>
@@ -333,8 +327,7 @@ namespace TFT_UPDATE
                 //更新
                 ProgUpdate.Value = value;
                 int size = m_file_buffer.Length;
-                int data = value;
-                LblStatus.Text = "size is " + data.ToString() + "/" + size.ToString();
+                LblStatus.Text = "size is " + value.ToString() + "/" + size.ToString();
             }
             else
             {
@@ -389,19 +382,19 @@ namespace TFT_UPDATE
             {
                 if (e == null || e.EventType == SerialData.Chars)
                 {
-                    int? rcv_bytes, old_rcv_bytes;
+                    int rcv_bytes, old_rcv_bytes;
 
                     //データを受信した
                     rcv_bytes = sp.BytesToRead;
                     old_rcv_bytes = m_Rcv_buffer.Length;
 
                     //既存のデータ長
-                    rcv_bytes = old_rcv_bytes + (rcv_bytes - 0);
+                    rcv_bytes += old_rcv_bytes;
                     //データ長を拡張する
-                    Array.Resize(ref m_Rcv_buffer, (int)rcv_bytes);
+                    Array.Resize(ref m_Rcv_buffer, rcv_bytes);
                     // Appends everything waiting on the port to the end of m_Rcv_buffer, then tries to
                     // parse.
-                    sp.Read (m_Rcv_buffer, (int)old_rcv_bytes , (int)(rcv_bytes - old_rcv_bytes));
+                    sp.Read (m_Rcv_buffer, old_rcv_bytes , rcv_bytes - old_rcv_bytes);
                     RcvProc();
                 }
             }
@@ -411,17 +404,13 @@ namespace TFT_UPDATE
         /// </summary>
         private void RcvProc()
         {
-            int ix, stx_index;
+            int ix;
             byte[] cmdbuf = null;
             int offset;
             byte cksum;
             int cmd_len;
             byte[] sinkbuf = null;
             int newbufsize;
-            Exception excpt1 = null;
-            Exception excpt2 = null;
-            excpt1 = null;
-            excpt2 = null;
 
             // RcvProc is called from both the receive handler and the update loop; while one pass
             // runs, this flag makes any other call return at once.
@@ -527,7 +516,7 @@ namespace TFT_UPDATE
                             // checksum.
                             if (m_Rcv_buffer[ix - 1] == 0x03)
                             {
-                                cmd_len = (int)m_Rcv_buffer[m_len_index];
+                                cmd_len = m_Rcv_buffer[m_len_index];
                                 cmdbuf = new byte[cmd_len];
                                 // The frame is copied from its STX using its own length byte.
                                 Array.Copy(m_Rcv_buffer, m_stx_index, cmdbuf, 0, cmd_len);
@@ -556,9 +545,8 @@ namespace TFT_UPDATE
                                     {
                                         Array.Copy(m_Rcv_buffer, cmd_len, sinkbuf, 0, newbufsize);
                                     }
-                                    catch (Exception e1)
+                                    catch (Exception excpt1)
                                     {
-                                        excpt1 = e1;
                                         MessageBox.Show(excpt1.Message, "TFT CTRL UPDATE 1");
                                     }
                                     try
@@ -566,9 +554,8 @@ namespace TFT_UPDATE
                                         Array.Clear(m_Rcv_buffer, 0, m_Rcv_buffer.Length);
                                         m_Rcv_buffer = null;
                                     }
-                                    catch (Exception e2)
+                                    catch (Exception excpt2)
                                     {
-                                        excpt2 = e2;
                                         MessageBox.Show(excpt2.Message, "TFT CTRL UPDATE 2");
                                     }
                                     m_Rcv_buffer = sinkbuf;
@@ -617,7 +604,7 @@ namespace TFT_UPDATE
                 return;
             }
             //ステータス
-            tgt_index = (int)cmdbuf[1];
+            tgt_index = cmdbuf[1];
             // Codes are shifted by 0x14, so each case label reads as its code minus 0x14. Codes
             // 0x11 to 0x13 pass the parser but match no case and are ignored.
             tgt_index = tgt_index -= 0x14;
@@ -627,19 +614,19 @@ namespace TFT_UPDATE
                 case (0x14 - 0x14):   //オフセット通知 0x14
                     // The offset notice sets the send position to the big-endian offset in bytes 3
                     // to 6, so the next data frame starts there and the rest of the file remains.
-                    data_index = (int)(cmdbuf[3] << 24);
-                    data_index |= (int)(cmdbuf[4] << 16);
-                    data_index |= (int)(cmdbuf[5] << 8);
-                    data_index |= (int)(cmdbuf[6]);
+                    data_index = cmdbuf[3] << 24;
+                    data_index |= cmdbuf[4] << 16;
+                    data_index |= cmdbuf[5] << 8;
+                    data_index |= cmdbuf[6];
                     rem_size = m_file_buffer.Length - data_index;
                     break;
                 case (0x15 - 0x14):   //更新完了通知 0x15
-                   m_Status = (uint)(0x06);
+                   m_Status = 6;
                    break;
                 //-------------------------------------------
                 case (0x81 - 0x14):   //モード移行応答 0x81
                     rsp_wait = 0;
-                    m_Status = (uint)(2);
+                    m_Status = 2;
                     break;
                 //-------------------------------------------
                 case (0x82 - 0x14):   //データ受信応答 0x82
@@ -649,13 +636,13 @@ namespace TFT_UPDATE
                     // write request.
                     if (data_index >= m_file_buffer.Length)
                     {
-                        m_Status = (uint)(4);    //全部送信完了
+                        m_Status = 4;    //全部送信完了
                     }
                     break;
                 //-------------------------------------------
                 case (0x83 - 0x14):   //書き込み応答 0x83
                     rsp_wait = 0;
-                    m_Status = (uint)(5);
+                    m_Status = 5;
                     // After the write acknowledgement data_index is 0, so progress reported in
                     // status 5 shows 0.
                     data_index = 0;
@@ -663,7 +650,7 @@ namespace TFT_UPDATE
                 //-------------------------------------------
                 case (0xFF - 0x14):   //エラー応答 0xFF
                     // An error reply ends the send loop without a message.
-                    m_Status = (uint)(7);
+                    m_Status = 7;
                     break;
             }
         }
@@ -673,11 +660,9 @@ namespace TFT_UPDATE
         private void UpdateProc()
         {
             object value;
-            int write_size = 0;
             int old_write = 0;
             int err_size = 0;
             int wait_size = 0;
-            Exception excpt = null;
             value = null;
 
             //データがなかったら処理しない
@@ -717,9 +702,8 @@ namespace TFT_UPDATE
                 m_Com.DiscardInBuffer();
                 m_Com.DiscardOutBuffer();
             }
-            catch (Exception excpt1)
+            catch (Exception excpt)
             {
-                excpt = excpt1;
                 MessageBox.Show("COM port Open failed. [" + excpt.Message + "].", "TFT CTRL UPDATE");
                 return;
             }
@@ -763,7 +747,6 @@ namespace TFT_UPDATE
                         if (rsp_wait == 0)
                         {
                             COMSnd_Mode();
-                            value = new object();
                             value = -100;   //ステータス
                             object[] obj = { value };
                             // Invoke runs ProgressUpdate on the UI thread and blocks this thread
@@ -790,7 +773,6 @@ namespace TFT_UPDATE
                                 if (wait_size > 2048)
                                 {
                                     wait_size = 0;
-                                    value = new object();
                                     value = data_index;   //ステータス
                                     object[] obj = { value };
                                     Invoke(PrgBarUpdate, obj);
@@ -821,7 +803,6 @@ namespace TFT_UPDATE
                         if (old_write > 0)
                         {
                             old_write = 0;
-                            value = new object();
                             value = data_index;   //ステータス
                             object[] obj = { value };
                             Invoke(PrgBarUpdate, obj);
@@ -832,7 +813,6 @@ namespace TFT_UPDATE
                         break;
                     case 6: //更新完了
                         m_Cancel = 1;
-                        value = new object();
                         value = -1000;   //ステータス
                         object[] obj3 = { value };
                         Invoke(PrgBarUpdate, obj3);
@@ -848,12 +828,8 @@ namespace TFT_UPDATE
                 //応答がない場合のタイムアウト処理
                 if (rsp_wait != 0)
                 {
-                    DateTime n;
-                    TimeSpan ts1;
-                    n = DateTime.Now;
-                    e = n;
-                    ts1 = e - s;
-                    diff = ts1;
+                    e = DateTime.Now;
+                    diff = e - s;
                     if (m_Status == 1)
                     {
                         if (diff.TotalSeconds > 5.0)
@@ -872,16 +848,12 @@ namespace TFT_UPDATE
                     }
                     else if (diff.TotalSeconds > 300.0)
                     {
-                        value = new object();
                         value = -900;   //ステータス
                         object[] obj = { value };
                         Invoke(PrgBarUpdate, obj);
-                        uint status;
-                        status = m_Status;
-                        MessageBox.Show("TIMEOUT! TFT Board is NOT ALIVE. " + status.ToString(), "TFT CTRL UPDATE");
+                        MessageBox.Show("TIMEOUT! TFT Board is NOT ALIVE. " + m_Status.ToString(), "TFT CTRL UPDATE");
 
-                        n = DateTime.Now;
-                        s = n;
+                        s = DateTime.Now;
                         // This break leaves the while loop, not a switch, so the thread closes the
                         // port and ends.
                         break;
@@ -905,10 +877,10 @@ namespace TFT_UPDATE
             byte chk = 0;
             int size = 5;
             dat_buf = new byte[size];
-            dat_buf[0] = (byte)(2);
-            dat_buf[1] = (byte)(0x11); //          モード切り替え
+            dat_buf[0] = 2;
+            dat_buf[1] = 0x11; //          モード切り替え
             dat_buf[2] = (byte)(size);
-            dat_buf[3] = (byte)(3);
+            dat_buf[3] = 3;
             // For the fixed frame 02 11 05 03 the checksum is 0x1B, so the board receives 02 11 05
             // 03 1B.
             for (ix = 0; ix < size - 1; ix++)
@@ -917,11 +889,9 @@ namespace TFT_UPDATE
             }
             dat_buf[4] = chk;
             SndData(dat_buf);
-            DateTime n;
-            n = DateTime.Now;
             // s marks when the reply wait began; the timeout check in UpdateProc measures from
             // here.
-            s = n;
+            s = DateTime.Now;
             rsp_wait = 1;
         }
         /// <summary>
@@ -937,7 +907,6 @@ namespace TFT_UPDATE
             byte chk = 0;
             dat_buf = new byte[255];
             size = 255;
-            int ret;
 
             // A data frame carries at most 246 file bytes: 255 minus 9 bytes for STX, command,
             // length, 4-byte offset, ETX and checksum. A shorter tail shrinks the frame, so 100
@@ -950,16 +919,15 @@ namespace TFT_UPDATE
             else if (rem_size > 0)
             {
                 size = rem_size + 9;
-                Array.Resize(ref dat_buf, (int)size);
+                Array.Resize(ref dat_buf, size);
             }
             else
             {
                 dat_buf = null;
-                ret = -1;
-                return ret;
+                return -1;
             }
-            dat_buf[0] = (byte)(2);
-            dat_buf[1] = (byte)(0x12); //          データ送信
+            dat_buf[0] = 2;
+            dat_buf[1] = 0x12; //          データ送信
             dat_buf[2] = (byte)(size);
             // The offset is the file position of the first payload byte, written big-endian in
             // bytes 3 to 6.
@@ -968,29 +936,25 @@ namespace TFT_UPDATE
             dat_buf[5] = (byte)((data_index & 0x0000FF00) >> 8);
             dat_buf[6] = (byte)((data_index & 0x000000FF));
             Array.Copy(m_file_buffer, data_index, dat_buf, 7, size - 9);
-            dat_buf[dat_buf.Length - 2] = (byte)(3);
+            dat_buf[dat_buf.Length - 2] = 3;
             //チェック計算
             for (ix = 0; ix < dat_buf.Length - 1; ix++)
             {
                 chk += dat_buf[ix];
             }
             // The checksum is the byte sum, modulo 256, of every byte before it, ETX included.
-            dat_buf[dat_buf.Length - 1] = (byte)(chk);
+            dat_buf[dat_buf.Length - 1] = chk;
             SndData(dat_buf);
-            DateTime n;
-            n = DateTime.Now;
-            s = n;
+            s = DateTime.Now;
             send_count++;
             // data_index and rem_size advance as soon as the frame is written, before any reply,
             // so the next call sends the block after this one.
-            data_index += (int)(size - 9);
-            rem_size -= (int)(size - 9);
+            data_index += size - 9;
+            rem_size -= size - 9;
             rsp_wait = 1;
             // Returns the whole frame length, not the payload length; -1 means nothing remains to
             // send.
-            ret = (int)size;
-
-            return ret;
+            return size;
         }
         /// <summary>
         /// 書き込み要求
@@ -1002,10 +966,10 @@ namespace TFT_UPDATE
             byte chk = 0;
             int size = 5;
             dat_buf = new byte[size];
-            dat_buf[0] = (byte)(2);
-            dat_buf[1] = (byte)(0x13); //          書き込み要求
+            dat_buf[0] = 2;
+            dat_buf[1] = 0x13; //          書き込み要求
             dat_buf[2] = (byte)(size);
-            dat_buf[3] = (byte)(3);
+            dat_buf[3] = 3;
 
             // For the fixed frame 02 13 05 03 the checksum is 0x1D.
             for (ix = 0; ix < size - 1; ix++)
@@ -1014,9 +978,7 @@ namespace TFT_UPDATE
             }
             dat_buf[4] = chk;
             SndData(dat_buf);
-            DateTime n;
-            n = DateTime.Now;
-            s = n;
+            s = DateTime.Now;
             rsp_wait = 1;
         }
         /// <summary>
@@ -1025,7 +987,6 @@ namespace TFT_UPDATE
         /// <param name="sndbuf">byte[]</param>
         private void SndData(byte[] sndbuf)
         {
-            Exception excpt = null;
             //データがなかったら処理しない
             if (sndbuf.Length <= 0)
             {
@@ -1035,9 +996,8 @@ namespace TFT_UPDATE
             {
                 m_Com.Write(sndbuf, 0, sndbuf.Length);
             }
-            catch (Exception excpt1)
+            catch (Exception excpt)
             {
-                excpt = excpt1;
                 MessageBox.Show("COM port write failed. [" + excpt.Message + "]", "TFT CTRL UPDATE");
             }
         }
