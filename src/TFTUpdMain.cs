@@ -45,8 +45,8 @@ namespace TFT_UPDATE
         private int data_index;                 //送信データ位置インデックス
         private int send_count;                 //送信回数カウント
         private int recv_count;                 //受信回数カウント
-        private DateTime s;                     //時刻比較用
-        private DateTime e;                     //時刻比較用
+        private DateTime send_time;             //時刻比較用
+        private DateTime check_time;            //時刻比較用
         private TimeSpan diff;                  //時刻差分
         //------------------------------------------------------------------
         //
@@ -828,8 +828,8 @@ namespace TFT_UPDATE
                 //応答がない場合のタイムアウト処理
                 if (rsp_wait != 0)
                 {
-                    e = DateTime.Now;
-                    diff = e - s;
+                    check_time = DateTime.Now;
+                    diff = check_time - send_time;
                     if (m_Status == 1)
                     {
                         if (diff.TotalSeconds > 5.0)
@@ -853,7 +853,7 @@ namespace TFT_UPDATE
                         Invoke(PrgBarUpdate, obj);
                         MessageBox.Show("TIMEOUT! TFT Board is NOT ALIVE. " + m_Status.ToString(), "TFT CTRL UPDATE");
 
-                        s = DateTime.Now;
+                        send_time = DateTime.Now;
                         // This break leaves the while loop, not a switch, so the thread closes the
                         // port and ends.
                         break;
@@ -889,9 +889,9 @@ namespace TFT_UPDATE
             }
             dat_buf[4] = chk;
             SndData(dat_buf);
-            // s marks when the reply wait began; the timeout check in UpdateProc measures from
-            // here.
-            s = DateTime.Now;
+            // send_time marks when the reply wait began; the timeout check in UpdateProc measures
+            // from here.
+            send_time = DateTime.Now;
             rsp_wait = 1;
         }
         /// <summary>
@@ -945,7 +945,7 @@ namespace TFT_UPDATE
             // The checksum is the byte sum, modulo 256, of every byte before it, ETX included.
             dat_buf[dat_buf.Length - 1] = chk;
             SndData(dat_buf);
-            s = DateTime.Now;
+            send_time = DateTime.Now;
             send_count++;
             // data_index and rem_size advance as soon as the frame is written, before any reply,
             // so the next call sends the block after this one.
@@ -978,7 +978,7 @@ namespace TFT_UPDATE
             }
             dat_buf[4] = chk;
             SndData(dat_buf);
-            s = DateTime.Now;
+            send_time = DateTime.Now;
             rsp_wait = 1;
         }
         /// <summary>
