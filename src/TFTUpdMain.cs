@@ -605,13 +605,12 @@ namespace TFT_UPDATE
             }
             //ステータス
             tgt_index = cmdbuf[1];
-            // Codes are shifted by 0x14, so each case label reads as its code minus 0x14. Codes
+            // Each case label is the command code itself. Codes
             // 0x11 to 0x13 pass the parser but match no case and are ignored.
-            tgt_index = tgt_index -= 0x14;
             switch (tgt_index)
             {
                 //---------------------------------------------
-                case (0x14 - 0x14):   //オフセット通知 0x14
+                case 0x14:   //オフセット通知 0x14
                     // The offset notice sets the send position to the big-endian offset in bytes 3
                     // to 6, so the next data frame starts there and the rest of the file remains.
                     data_index = cmdbuf[3] << 24;
@@ -620,16 +619,16 @@ namespace TFT_UPDATE
                     data_index |= cmdbuf[6];
                     rem_size = m_file_buffer.Length - data_index;
                     break;
-                case (0x15 - 0x14):   //更新完了通知 0x15
+                case 0x15:   //更新完了通知 0x15
                    m_Status = 6;
                    break;
                 //-------------------------------------------
-                case (0x81 - 0x14):   //モード移行応答 0x81
+                case 0x81:   //モード移行応答 0x81
                     rsp_wait = 0;
                     m_Status = 2;
                     break;
                 //-------------------------------------------
-                case (0x82 - 0x14):   //データ受信応答 0x82
+                case 0x82:   //データ受信応答 0x82
                     recv_count++;
                     rsp_wait = 0;
                     // A data acknowledgement that finds the whole file sent moves to status 4, the
@@ -640,7 +639,7 @@ namespace TFT_UPDATE
                     }
                     break;
                 //-------------------------------------------
-                case (0x83 - 0x14):   //書き込み応答 0x83
+                case 0x83:   //書き込み応答 0x83
                     rsp_wait = 0;
                     m_Status = 5;
                     // After the write acknowledgement data_index is 0, so progress reported in
@@ -648,7 +647,7 @@ namespace TFT_UPDATE
                     data_index = 0;
                     break;
                 //-------------------------------------------
-                case (0xFF - 0x14):   //エラー応答 0xFF
+                case 0xFF:   //エラー応答 0xFF
                     // An error reply ends the send loop without a message.
                     m_Status = 7;
                     break;
