@@ -660,7 +660,7 @@ namespace TFT_UPDATE
         {
             object value;
             int old_write = 0;
-            int err_size = 0;
+            int write_req_count = 0;
             int wait_size = 0;
             value = null;
 
@@ -788,11 +788,11 @@ namespace TFT_UPDATE
                         Thread.Sleep(1000);
                         break;
                     case 4: //全データ送信完了 書き込み要求
-                        // err_size makes the write request go out once per run.
-                        if (err_size == 0 && rsp_wait == 0)
+                        // write_req_count makes the write request go out once per run.
+                        if (write_req_count == 0 && rsp_wait == 0)
                         {
                             COMSnd_Write();
-                            err_size++;
+                            write_req_count++;
                         }
                         Thread.Sleep(100);
                         break;
