@@ -605,8 +605,7 @@ namespace TFT_UPDATE
             }
             //ステータス
             tgt_index = cmdbuf[1];
-            // Each case label is the command code itself. Codes
-            // 0x11 to 0x13 pass the parser but match no case and are ignored.
+            // Codes 0x11 to 0x13 pass the parser but match no case and are ignored.
             switch (tgt_index)
             {
                 //---------------------------------------------
